@@ -14,6 +14,7 @@ namespace Solrenix.Tests
         {
             Assert.Equal("level=7;coins=120", Converter.Converter.Decrypt(Converter.Converter.Encrypt("level=7;coins=120")));
             Assert.Equal("Прогресс", Converter.Converter.Decrypt(Converter.Converter.Encrypt("Прогресс", _key, _iv), _key, _iv));
+            Assert.Equal("level=7\ncoins=120\n", Converter.Converter.Decrypt(Converter.Converter.Encrypt("level=7\ncoins=120\n")));
         }
 
         [Fact]

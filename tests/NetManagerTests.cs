@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using Solrenix.Net;
 using UnityEngine;
 using Xunit;
@@ -17,13 +18,18 @@ namespace Solrenix.Tests
 
         public ServerFixture()
         {
+            string url = FreeUrl();
+            GameServer.GameServer.Start(url, LatestVersion);
+            NetManager.Init(url);
+        }
+
+        public static string FreeUrl()
+        {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
             free.Stop();
-
-            GameServer.GameServer.Start(url, LatestVersion);
-            NetManager.Init(url);
+            return url;
         }
     }
 
@@ -41,9 +47,9 @@ namespace Solrenix.Tests
         [Fact]
         public void ParseServerResponseReadsPairsAndLeavesOutOtherPieces()
         {
-            Dictionary<string, string> pairs = NetManager.ParseServerResponse("  os=android&update=1&broken&a=b=c\n");
+            Dictionary<string, string> pairs = NetManager.ParseServerResponse("  os=android&update=1&broken&data=QQ==\n");
 
-            Assert.Equal(new Dictionary<string, string> { { "os", "android" }, { "update", "1" } }, pairs);
+            Assert.Equal(new Dictionary<string, string> { { "os", "android" }, { "update", "1" }, { "data", "QQ==" } }, pairs);
         }
 
         [Fact]
@@ -89,7 +95,7 @@ namespace Solrenix.Tests
         }
 
         [Fact]
-        public void UnreachableInternetGivesAnErrorAndSendsNothing()
+        public void UnreachableInternetOrServerGivesAnErrorAndSendsNothing()
         {
             Answer(callback => NetManager.SaveProgress("kept", callback));
 
@@ -101,6 +107,14 @@ namespace Solrenix.Tests
             Assert.Equal(NetErrorType.InternetReachability, response.ErrorType);
             Assert.Equal(NetManager.GetErrorDescription(NetErrorType.InternetReachability), response.Text);
             Assert.Equal("kept", Answer(NetManager.LoadProgress).Text);
+
+            FieldInfo serverURL = typeof(NetManager).GetField("_serverURL", BindingFlags.NonPublic | BindingFlags.Static);
+            object url = serverURL.GetValue(null);
+            serverURL.SetValue(null, ServerFixture.FreeUrl());
+            response = Answer(NetManager.LoadProgress);
+            serverURL.SetValue(null, url);
+
+            Assert.Equal(NetErrorType.ServerReachability, response.ErrorType);
         }
     }
 }

@@ -51,7 +51,9 @@ namespace Solrenix.Converter
             MemoryStream ms = new MemoryStream(bytes);
             CryptoStream cs = new CryptoStream(ms, cryptoProd.CreateDecryptor(), CryptoStreamMode.Read);
             StreamReader sr = new StreamReader(cs);
-            string val = sr.ReadLine();
+            string val = sr.ReadToEnd();
+            if (val.EndsWith("\n"))
+                val = val.Remove(val.Length - (val.EndsWith("\r\n") ? 2 : 1));
             sr.Close();
             cs.Close();
             ms.Close();

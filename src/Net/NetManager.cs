@@ -177,7 +177,7 @@ namespace Solrenix.Net
             string[] parts = s.Split(new[] { '&' });
             foreach (var item in parts)
             {
-                string[] pair = item.Split(new[] { '=' });
+                string[] pair = item.Split(new[] { '=' }, 2);
                 if (pair.Length == 2)
                 {
                     outValue.Add(pair[0], pair[1]);
@@ -198,7 +198,7 @@ namespace Solrenix.Net
                 time -= 0.1f;
             }
 
-            if (www.isDone)
+            if (www.isDone && string.IsNullOrEmpty(www.error))
             {
                 Debug.Log(_debugPrefix + debugString + www.text);
                 if (callback != null)

@@ -106,7 +106,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Posts the form url-encoded to the URL; isDone once it has been answered or has failed
+    /// Posts the form url-encoded to the URL; isDone once it has been answered or has failed, with the failure in error
     /// </summary>
     public class WWW : IDisposable
     {
@@ -122,7 +122,15 @@ namespace UnityEngine
         async Task<string> Post(string url, HttpContent content)
         {
             using (HttpResponseMessage response = await _client.PostAsync(url, content, _cancel.Token).ConfigureAwait(false))
-                return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                return await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Why the request failed, or null
+        /// </summary>
+        public string error
+        {
+            get { return _request.IsFaulted ? _request.Exception.GetBaseException().Message : null; }
         }
 
         public bool isDone
