@@ -26,10 +26,10 @@ namespace Solrenix.Converter
 
         public static byte[] Encrypt(string text, byte[] Key, byte[] IV)
         {
-            var cryptoProd = new DESCryptoServiceProvider { Key = Key, IV = IV };
+            var cryptoProvider = new DESCryptoServiceProvider { Key = Key, IV = IV };
 
             MemoryStream ms = new MemoryStream();
-            CryptoStream cs = new CryptoStream(ms, cryptoProd.CreateEncryptor(), CryptoStreamMode.Write);
+            CryptoStream cs = new CryptoStream(ms, cryptoProvider.CreateEncryptor(), CryptoStreamMode.Write);
             StreamWriter sw = new StreamWriter(cs);
             sw.WriteLine(text);
             sw.Close();
@@ -46,10 +46,10 @@ namespace Solrenix.Converter
 
         public static string Decrypt(byte[] bytes, byte[] Key, byte[] IV)
         {
-            var cryptoProd = new DESCryptoServiceProvider { Key = Key, IV = IV };
+            var cryptoProvider = new DESCryptoServiceProvider { Key = Key, IV = IV };
 
             MemoryStream ms = new MemoryStream(bytes);
-            CryptoStream cs = new CryptoStream(ms, cryptoProd.CreateDecryptor(), CryptoStreamMode.Read);
+            CryptoStream cs = new CryptoStream(ms, cryptoProvider.CreateDecryptor(), CryptoStreamMode.Read);
             StreamReader sr = new StreamReader(cs);
             string val = sr.ReadToEnd();
             if (val.EndsWith("\n"))
